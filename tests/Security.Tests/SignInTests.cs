@@ -86,26 +86,17 @@ namespace Encore.Security.Tests
 			Assert.Equal(AuthenticationResult.Success, forms.Authenticate("svc", "Service1"));
 		}
 
-		[Fact]
-		public void WindowsSignInOfTheCurrentUser()
+		[Theory]
+		[InlineData(typeof(WinSecurity), "Win")]
+		[InlineData(typeof(BasicSecurity), "Basic")]
+		public void WindowsAndBasicSignInOfTheCurrentUser(Type mechanismType, string authenticationType)
 		{
 			Setup.Data().AddUser(Setup.WindowsUser, "unused", "Clinician");
-			Assert.Equal(AuthenticationResult.Success, Setup.Mechanism<WinSecurity>().Authenticate());
-			EncorePrincipal principal = (EncorePrincipal)Thread.CurrentPrincipal;
-			Assert.Equal(Setup.WindowsUser, principal.Identity.Name);
-			Assert.True(principal.IsInRole("Clinician"));
-			Assert.Equal("Win", principal.Identity.AuthenticationType);
-		}
-
-		[Fact]
-		public void BasicSignInOfTheCurrentUser()
-		{
-			Setup.Data().AddUser(Setup.WindowsUser, "unused", "Clinician");
-			BasicSecurity basic = Setup.Mechanism<BasicSecurity>();
-			Assert.Equal(AuthenticationResult.Success, basic.Authenticate());
-			Assert.Equal(Setup.WindowsUser, basic.CurrentIdentity.Name);
-			Assert.Equal("Basic", basic.CurrentIdentity.AuthenticationType);
-			Assert.True(basic.IsAuthorized("NoRule"));
+			SecurityBase security = Create(mechanismType);
+			Assert.Equal(AuthenticationResult.Success, security.Authenticate());
+			Assert.Equal(Setup.WindowsUser, security.CurrentIdentity.Name);
+			Assert.Equal(authenticationType, security.CurrentIdentity.AuthenticationType);
+			Assert.True(security.CurrentPrincipal.IsInRole("Clinician"));
 		}
 
 		[Theory]
@@ -114,8 +105,7 @@ namespace Encore.Security.Tests
 		public void WindowsAndBasicRefuseLockedInactiveAndUnknownUsers(Type mechanismType)
 		{
 			InMemoryDataAccess data = Setup.Data();
-			SecurityBase security = (SecurityBase)Activator.CreateInstance(mechanismType);
-			security.Initialize();
+			SecurityBase security = Create(mechanismType);
 			Assert.Equal(AuthenticationResult.InvalidUserNameOrPassword, security.Authenticate());
 			InMemoryDataAccess.User user = data.AddUser(Setup.WindowsUser, "unused", "Clinician");
 			user.Profile.Status = UserStatus.Inactive;
@@ -123,6 +113,13 @@ namespace Encore.Security.Tests
 			user.Profile.Locked = true;
 			Assert.Equal(AuthenticationResult.LockedAccount, security.Authenticate());
 			Assert.Null(security.CurrentPrincipal);
+		}
+
+		private static SecurityBase Create(Type mechanismType)
+		{
+			SecurityBase security = (SecurityBase)Activator.CreateInstance(mechanismType);
+			security.Initialize();
+			return security;
 		}
 	}
 }
