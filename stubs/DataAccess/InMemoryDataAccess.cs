@@ -121,7 +121,12 @@ namespace Encore.DAL
 		/// </summary>
 		public void SetEntitySetting(EntityHierarchyLevel level, int entityId, EntitySettingDefinition.SettingDefinition definition, object value)
 		{
-			_entitySettings[level + "/" + entityId + "/" + definition.Name] = value;
+			_entitySettings[SettingKey(level, entityId, definition)] = value;
+		}
+
+		private static string SettingKey(EntityHierarchyLevel level, int entityId, EntitySettingDefinition.SettingDefinition definition)
+		{
+			return level + "/" + entityId + "/" + definition.Name;
 		}
 
 		private static byte[] Hash(string password)
@@ -252,7 +257,7 @@ namespace Encore.DAL
 			foreach (EntitySettingDefinition.SettingDefinition definition in definitions)
 			{
 				object value;
-				if (_entitySettings.TryGetValue(level + "/" + entityId + "/" + definition.Name, out value))
+				if (_entitySettings.TryGetValue(SettingKey(level, entityId, definition), out value))
 					values[definition.Name] = value;
 			}
 			return new EntitySettings(values);

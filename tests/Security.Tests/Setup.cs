@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using System.Security.Principal;
 using System.Threading;
@@ -35,9 +36,14 @@ namespace Encore.Security.Tests
 			return data;
 		}
 
-		public static T Mechanism<T>() where T : SecurityBase, new()
+		public static T Mechanism<T>() where T : SecurityBase
 		{
-			T mechanism = new T();
+			return (T)Mechanism(typeof(T));
+		}
+
+		public static SecurityBase Mechanism(Type mechanismType)
+		{
+			SecurityBase mechanism = (SecurityBase)Activator.CreateInstance(mechanismType);
 			mechanism.Initialize();
 			return mechanism;
 		}

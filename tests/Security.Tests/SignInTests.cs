@@ -92,7 +92,7 @@ namespace Encore.Security.Tests
 		public void WindowsAndBasicSignInOfTheCurrentUser(Type mechanismType, string authenticationType)
 		{
 			Setup.Data().AddUser(Setup.WindowsUser, "unused", "Clinician");
-			SecurityBase security = Create(mechanismType);
+			SecurityBase security = Setup.Mechanism(mechanismType);
 			Assert.Equal(AuthenticationResult.Success, security.Authenticate());
 			Assert.Equal(Setup.WindowsUser, security.CurrentIdentity.Name);
 			Assert.Equal(authenticationType, security.CurrentIdentity.AuthenticationType);
@@ -105,7 +105,7 @@ namespace Encore.Security.Tests
 		public void WindowsAndBasicRefuseLockedInactiveAndUnknownUsers(Type mechanismType)
 		{
 			InMemoryDataAccess data = Setup.Data();
-			SecurityBase security = Create(mechanismType);
+			SecurityBase security = Setup.Mechanism(mechanismType);
 			Assert.Equal(AuthenticationResult.InvalidUserNameOrPassword, security.Authenticate());
 			InMemoryDataAccess.User user = data.AddUser(Setup.WindowsUser, "unused", "Clinician");
 			user.Profile.Status = UserStatus.Inactive;
@@ -113,13 +113,6 @@ namespace Encore.Security.Tests
 			user.Profile.Locked = true;
 			Assert.Equal(AuthenticationResult.LockedAccount, security.Authenticate());
 			Assert.Null(security.CurrentPrincipal);
-		}
-
-		private static SecurityBase Create(Type mechanismType)
-		{
-			SecurityBase security = (SecurityBase)Activator.CreateInstance(mechanismType);
-			security.Initialize();
-			return security;
 		}
 	}
 }
