@@ -36,7 +36,7 @@ namespace Encore.Security
 						_secBase = (SecurityBase)DIContext.GetObject("WindowsSecurityAdmin");
 						break;
 					case AuthenticationType.ApplicationBasic:
-						_secBase = (Security.SecurityBase)DIContext.GetObject("BasicSecurityAdmin");
+						_secBase = (SecurityBase)DIContext.GetObject("BasicSecurityAdmin");
 						break;
 					default:
 						_secBase = (SecurityBase)DIContext.GetObject("FormsSecurityAdmin");
